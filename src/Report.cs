@@ -123,7 +123,7 @@ namespace LanmeLio.PenTester
 
                 var s = c.Summary;
                 // A summary with no tone still gets a coloured box and icon, shown as Info.
-                var tone = s.Tone == Tone.None ? Tone.Info : s.Tone;
+                var tone = s.Tone == Tone.Neutral ? Tone.Info : s.Tone;
                 var hr = new RectangleF(800, 56, 342, 62);
                 Ui.Fill(g, Palette.Soft(tone), hr, 14);
                 Ui.StatusIcon(g, tone, new RectangleF(hr.X + 16, hr.Y + 15, 32, 32));
@@ -139,7 +139,7 @@ namespace LanmeLio.PenTester
                     // A missing or unscored result gets the neutral icon, and its value is drawn
                     // in the faint colour.
                     var scored = res != null && res.Scored;
-                    Ui.StatusIcon(g, scored ? res.Tone : Tone.None, new RectangleF(60, y + 5, 30, 30));
+                    Ui.StatusIcon(g, scored ? res.Tone : Tone.Neutral, new RectangleF(60, y + 5, 30, 30));
                     Ui.TextFit(g, Names.Of(k), th.BodyBold, Palette.Text, 108, y - 2, 560);
                     Ui.TextFit(g, res == null ? "Not run" : (res.State == TestState.Skipped ? "Skipped" : (res.Retry ? "Not judged: " + res.Headline : res.Headline)), th.Small, Palette.Muted, 108, y + 22, 420);
                     if (res != null && res.State == TestState.Done && !res.Retry && !string.IsNullOrEmpty(res.Value))

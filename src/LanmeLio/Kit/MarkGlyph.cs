@@ -11,3 +11,22 @@ internal enum MarkGlyph {
 }
 
 }
+
+namespace LanmeLio.Kit {
+using System;
+using System.Drawing;
+
+internal sealed class MarkStyle {
+    public static readonly MarkStyle Analyzer = new MarkStyle(MarkGlyph.Magnifier, Color.FromArgb(0x3B, 0x82, 0xF6), Color.FromArgb(0x4F, 0x46, 0xE5));
+    public readonly MarkGlyph Glyph;
+    public readonly Color From, To;
+
+    public MarkStyle(MarkGlyph glyph, Color from, Color to) { Glyph = glyph; From = from; To = to; }
+
+    public static MarkStyle Parse(string name) {
+        MarkGlyph g;
+        return Enum.TryParse(name, true, out g) ? new MarkStyle(g, Analyzer.From, Analyzer.To) : Analyzer;
+    }
+}
+
+}

@@ -34,3 +34,38 @@ internal static class Glyphs {
 }
 
 }
+
+namespace LanmeLio.Kit {
+using System;
+using System.Drawing;
+
+internal sealed class Theme : IDisposable {
+    public readonly Font AppTitle, Subtitle, Body, BodyBold, Small, SmallBold, Label;
+    public int Dpi { get; }
+
+    public Theme(int dpi) {
+        Dpi = dpi;
+        AppTitle = F(14, FontStyle.Bold); Subtitle = Body = F(10, 0); BodyBold = F(10, FontStyle.Bold);
+        Small = F(9, 0); SmallBold = F(9, FontStyle.Bold); Label = F(7.5f, FontStyle.Bold);
+    }
+
+    public int S(int px) { return (int)Math.Round(px * Dpi / 96.0); }
+    private Font F(float pt, FontStyle s) { return new Font("Segoe UI", pt * Dpi / 72f, s, GraphicsUnit.Pixel); }
+
+    public void Dispose() { foreach (var f in new[] { AppTitle, Body, BodyBold, Small, SmallBold, Label }) f.Dispose(); }
+}
+
+internal static class Palette {
+    public static readonly Color Page = C(0xF3F4F6), Card = Color.White, Border = C(0xE2E5EA), Text = C(0x111827), Muted = C(0x5F6673),
+        Faint = C(0x9CA3AF), Track = C(0xECEEF1), GreySoft = C(0xF5F6F8), Indigo = C(0x4F46E5), Green = C(0x16A34A), Amber = C(0xD97706);
+    // By Tone.
+    private static readonly Color[] soft = { GreySoft, C(0xDCFCE7), C(0xFEF3C7), C(0xFEE2E2), C(0xE0E7FF) },
+        ink = { Muted, C(0x15803D), C(0xB45309), C(0xB91C1C), C(0x4338CA) };
+
+    private static Color C(int rgb) { return Color.FromArgb(rgb - 0x1000000); }
+
+    public static Color Soft(Tone t) { return soft[(int)t]; }
+    public static Color Ink(Tone t) { return ink[(int)t]; }
+}
+
+}
