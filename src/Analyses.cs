@@ -67,7 +67,7 @@ internal static class Analyses {
     private static void Coverage(TestResult r, List<PenSample> s, TestContext c) {
         int cols = c.Cols, rows = c.Rows, n = cols * rows, dead = 0;
         var g = new int[n];
-        foreach (var p in s) g[Math.Min(rows - 1, Math.Max(0, (int)(p.Y * rows / c.Height))) * cols + Math.Min(cols - 1, Math.Max(0, (int)(p.X * cols / c.Width)))] = 1;
+        foreach (var p in s) g[c.Cell(p.X, p.Y)] = 1;
         var reached = g.Sum();
         if (reached * 4 < n) { Retry(r); return; }
         // Unreached cells walled off from the edge are dead zones.

@@ -41,7 +41,7 @@ internal static class Digitizers {
     }
 
     static readonly string[] Names = { "Digitizer", "Built-in pen", "Pen tablet", "Touchscreen", "Touchpad" };
-    public static string TypeName(DigitizerType t) => Names[(int)t];
+    public static string TypeName(DigitizerType t) { return Names[(int)t]; }
 
     public static List<Item> Items(DigitizerReport r) {
         var rows = r.Devices.Select(d => new Item(d.IsPen ? Tone.Good : Tone.Neutral, TypeName(d.Type), string.Join(" · ", new[] {
@@ -74,7 +74,7 @@ internal static class PenNative {
     public const uint PT_TOUCH = 2, PT_PEN = 3, PT_MOUSE = 4;
     // Digitizers by device handle.
     public static readonly ConcurrentDictionary<IntPtr, Digitizer> Map = new ConcurrentDictionary<IntPtr, Digitizer>();
-    public static void ForgetMaps() => Map.Clear();
+    public static void ForgetMaps() { Map.Clear(); }
 
     [DllImport(U)] public static extern bool GetPointerType(uint pointerId, out uint type);
     [DllImport(U)] public static extern bool GetPointerPenInfo(uint pointerId, out POINTER_PEN_INFO info);
@@ -116,13 +116,13 @@ internal static class PenNative {
         return Split(new string(b));
     }
 
-    public static string[] Split(string s) => s.Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+    public static string[] Split(string s) { return s.Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries); }
 
     // 1: CM_LOCATE_DEVNODE_PHANTOM, nodes not present too.
-    static uint Node(string id) => CM_Locate_DevNodeW(out var n, id, 1) == 0 ? n : 0;
+    static uint Node(string id) { return CM_Locate_DevNodeW(out var n, id, 1) == 0 ? n : 0; }
 
     // 0x400: DN_HAS_PROBLEM.
-    public static int Problem(string id) => CM_Get_DevNode_Status(out var s, out var p, Node(id), 0) == 0 && (s & 0x400) != 0 ? (int)p : 0;
+    public static int Problem(string id) { return CM_Get_DevNode_Status(out var s, out var p, Node(id), 0) == 0 && (s & 0x400) != 0 ? (int)p : 0; }
 
     public static byte[] Prop(string id, string fmtid, uint pid) {
         var k = new DEVPROPKEY { fmtid = new Guid(fmtid), pid = pid };

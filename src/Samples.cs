@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 
 namespace LanmeLio.PenTester {
@@ -15,6 +16,9 @@ internal sealed class TestContext {
     public float Width, Height;
     public int Cols, Rows;
     public double? MmPerPixel;
+
+    // The grid cell a point falls in, row by row; points past the edge count in the edge cell.
+    public int Cell(float x, float y) { return Math.Min(Rows - 1, Math.Max(0, (int)(y * Rows / Height))) * Cols + Math.Min(Cols - 1, Math.Max(0, (int)(x * Cols / Width))); }
 }
 
 // A text over the sample drawing, at its place on the sheet.

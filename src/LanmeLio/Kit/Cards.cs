@@ -29,7 +29,7 @@ internal abstract class CardBase : Control {
 
     protected void Changed() {
         LayoutContent(ContentRect);
-        Invalidate();
+        Invalidate(true);
         (FindForm() as AppWindow)?.Relayout();
     }
 

@@ -1,3 +1,5 @@
+using System;
+using System.Drawing;
 using System.Drawing.Drawing2D;
 
 namespace LanmeLio.Kit {
@@ -9,12 +11,6 @@ internal enum MarkGlyph {
     Bolt, Magnifier, ArrowUp, Disk, Plug, Thermo, Usb, Wifi, Display, Info, Gauge, Pie, Chip, Alert, Keys, Scan, Bell, Pulse, Moon, Calibrate,
     BatteryCheck, Fleet, Clock, Stopwatch, BtBattery, Swap, Hourglass, NoBattery, Stylus, Leaf
 }
-
-}
-
-namespace LanmeLio.Kit {
-using System;
-using System.Drawing;
 
 internal sealed class MarkStyle {
     public static readonly MarkStyle Analyzer = new MarkStyle(MarkGlyph.Magnifier, Color.FromArgb(0x3B, 0x82, 0xF6), Color.FromArgb(0x4F, 0x46, 0xE5));

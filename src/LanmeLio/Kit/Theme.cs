@@ -1,3 +1,6 @@
+using System;
+using System.Drawing;
+
 namespace LanmeLio.Kit {
 
 /// <summary>
@@ -32,12 +35,6 @@ internal static class Glyphs {
     public const string Fan        = "\uE9CA"; public const string Temperature="\uE9CA"; public const string Chart="\uE9D2"; public const string Clock = "\uE823";
     public const string Mouse      = "\uE962"; public const string Touchpad="\uEFA5"; public const string Upload  = "\uE898"; public const string Download = "\uE896"; public const string Help = "\uE897"; public const string Star = "\uE734";
 }
-
-}
-
-namespace LanmeLio.Kit {
-using System;
-using System.Drawing;
 
 internal sealed class Theme : IDisposable {
     public readonly Font AppTitle, Subtitle, Body, BodyBold, Small, SmallBold, Label;

@@ -88,6 +88,9 @@ namespace LanmeLio.PenTester {
                     pen.StartCap = pen.EndCap = System.Drawing.Drawing2D.LineCap.Round;
                     g.DrawLine(pen, a.X, a.Y, b.X, b.Y);
                 }
+            // A pen in the air leaves a faint trace, so the hover test shows what was seen.
+            else if (!a.Contact && !b.Contact && b.Kind == InputKind.Pen)
+                using (var pen = new Pen(Palette.Faint, t.S(1))) g.DrawLine(pen, a.X, a.Y, b.X, b.Y);
         }
 
         protected override void OnSizeChanged(EventArgs e) { base.OnSizeChanged(e); Rebuild(); }
@@ -98,7 +101,7 @@ namespace LanmeLio.PenTester {
             // The coverage grid fills in as the pen reaches each cell.
             if (c.Running == TestKind.Coverage) {
                 float cw = x.Width / x.Cols, ch = x.Height / x.Rows;
-                var hit = new HashSet<int>(c.Samples.Where(p => p.Contact).Select(p => (int)(p.Y / ch) * x.Cols + (int)(p.X / cw)));
+                var hit = new HashSet<int>(c.Samples.Where(p => p.Contact).Select(p => x.Cell(p.X, p.Y)));
                 for (var i = 0; i < x.Cols * x.Rows; i++)
                     Ui.Fill(g, hit.Contains(i) ? Palette.Soft(Tone.Good) : Palette.Card, new RectangleF(i % x.Cols * cw + 1, i / x.Cols * ch + 1, cw - 2, ch - 2), t.S(4));
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Windows.Forms;
 using LanmeLio.Kit;
 
 namespace LanmeLio.PenTester {
@@ -51,14 +50,14 @@ namespace LanmeLio.PenTester {
         }
 
         protected override int ContentHeight(int width) {
-            return Flow(new Rectangle(0, 0, width, 0), false) + TextRenderer.MeasureText(Tell, T.Body, new Size(width, 0), TextFormatFlags.WordBreak).Height;
+            return Flow(new Rectangle(0, 0, width, 0), false) + Ui.Height(Tell, T.Body, width);
         }
 
         protected override void LayoutContent(Rectangle r) { Flow(r, true); }
 
         protected override void PaintContent(Graphics g, Rectangle r) {
             var y = r.Y + Flow(r, false);
-            TextRenderer.DrawText(g, Tell, T.Body, new Rectangle(r.X, y, r.Width, r.Bottom - y), Palette.Muted, TextFormatFlags.WordBreak);
+            Ui.TextBox(g, Tell, T.Body, Palette.Muted, new RectangleF(r.X, y, r.Width, r.Bottom - y));
         }
     }
 }
