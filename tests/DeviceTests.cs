@@ -25,18 +25,18 @@ public class DeviceTests {
         var p = new FakePnp();
         p.D["a"] = new Node { Name = "BT device", Box = 1, Cod = 0x059C, On = true };
         p.D["a2"] = new Node { Name = "Battery service", Box = 1, Level = 9 };
-        p.D["b"] = new Node { Name = "Surface Pen", Box = 2, Level = 25, On = false };
-        p.D["c"] = new Node { Name = "OpenRun Pro", Box = 3, Cod = 0x240404, Level = 60 };
+        p.D["b"] = new Node { Name = "Active Pen", Box = 2, Level = 25, On = false };
+        p.D["c"] = new Node { Name = "Headphones", Box = 3, Cod = 0x240404, Level = 60 };
         p.D["d"] = new Node { Name = "Mouse", Box = 4, Cod = 0x2580, Level = 30 };
         p.D["f"] = new Node { Name = "Old Pen", Box = 6, Level = 5, Present = false };
         p.D["g"] = new Node { Name = "USB hub" };
         var r = PenBattery.Collect(p);
-        Assert.Equal(new[] { "BT device", "Surface Pen" }, r.Pens.Select(x => x.Name));
+        Assert.Equal(new[] { "BT device", "Active Pen" }, r.Pens.Select(x => x.Name));
         Assert.Equal(9, r.Pens[0].Level);
         Assert.True(r.Pens[0].Connected);
         Assert.Equal(Tone.Bad, r.Pens[0].Tone);
         Assert.Equal(Tone.Warn, r.Pens[1].Tone);
-        Assert.Equal(new[] { "OpenRun Pro", "Mouse" }, r.OthersWithLevel.Select(x => x.Name));
+        Assert.Equal(new[] { "Headphones", "Mouse" }, r.OthersWithLevel.Select(x => x.Name));
     }
 
     [Fact]
