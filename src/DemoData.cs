@@ -18,7 +18,7 @@ internal static class DemoData {
     }
 
     public static void FillResults(PenController controller) {
-        var c = controller.ContextSource?.Invoke() ?? new TestContext { Width = 900, Height = 420, Cols = 24, Rows = 8 };
+        var c = controller.NewContext();
         foreach (var k in PenController.Order) controller.Results[k] = Analyses.Run(k, Recording(k, c, 11), c);
     }
 

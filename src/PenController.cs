@@ -61,8 +61,11 @@ internal sealed class PenController {
         Last = p;
     }
 
+    // The surface tests measure on: the canvas's when known.
+    public TestContext NewContext() { return ContextSource?.Invoke() ?? new TestContext { Width = 900, Height = 420, Cols = 24, Rows = 8 }; }
+
     public void Start(TestKind k) {
-        Context = ContextSource?.Invoke() ?? new TestContext { Width = 900, Height = 420, Cols = 24, Rows = 8 };
+        Context = NewContext();
         test.Clear();
         Running = k; Shown = null;
         Changed?.Invoke();
