@@ -68,7 +68,8 @@ namespace LanmeLio.PenTester {
             var prev = s.LastOrDefault();
             c.Feed(p);
             if (s != c.Samples) Rebuild();
-            else if (prev != null) using (var g = Graphics.FromImage(bmp)) Segment(g, prev, p);
+            // Only a kept sample is drawn, so the live picture matches a rebuild.
+            else if (prev != null && s[s.Count - 1] == p) using (var g = Graphics.FromImage(bmp)) Segment(g, prev, p);
             Invalidate();
             card.LiveChanged?.Invoke();
         }
