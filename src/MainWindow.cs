@@ -53,11 +53,11 @@ namespace LanmeLio.PenTester {
                 + "setting is changed. Links open lanmelio.com in your browser.";
 
             // Refresh only scans again; test results and drawings stay.
-            AddHeaderButton("Refresh", "\uE72C", ButtonKind.Secondary, "Look for digitizers and pens again (F5). Results stay.", Start);
-            demoButton = AddHeaderButton(demo ? "My PC" : "Demo", demo ? "\uE7F8" : "\uE768", ButtonKind.Secondary,
+            AddHeaderButton("Refresh", Glyphs.Refresh, ButtonKind.Secondary, "Look for digitizers and pens again (F5). Results stay.", Start);
+            demoButton = AddHeaderButton(demo ? "My PC" : "Demo", demo ? Glyphs.Computer : Glyphs.Play, ButtonKind.Secondary,
                 "Switch between sample data and this PC", ToggleDemo);
-            AddHeaderButton("Copy report", "\uE8C8", ButtonKind.Secondary, "Copy the results as text", CopyReport);
-            AddHeaderButton("Save card", "\uE74E", ButtonKind.Secondary, "Save the result card as a PNG picture", SaveCard);
+            AddHeaderButton("Copy report", Glyphs.Copy, ButtonKind.Secondary, "Copy the results as text", CopyReport);
+            AddHeaderButton("Save card", Glyphs.Save, ButtonKind.Secondary, "Save the result card as a PNG picture", SaveCard);
             AddStandardButtons("/apps/pen-stylus-tester");
 
             notice = new NoticeCard(T);
@@ -167,15 +167,15 @@ namespace LanmeLio.PenTester {
                 KitProgram.LogError(ex);
                 SetSubtitle("Something went wrong");
                 var low = ShowMessage(Tone.Bad, "Could not look for digitizers", ex.Message);
-                low.AddAction("Try again", ButtonKind.Primary, "\uE72C", Start);
-                low.AddAction("Show demo", ButtonKind.Secondary, "\uE768", ShowDemo);
+                low.AddAction("Try again", ButtonKind.Primary, Glyphs.Refresh, Start);
+                low.AddAction("Show demo", ButtonKind.Secondary, Glyphs.Play, ShowDemo);
                 ContentReady();
             });
         }
 
         private void ToggleDemo() {
             demo = !demo;
-            demoButton.Glyph = demo ? "\uE7F8" : "\uE768";
+            demoButton.Glyph = demo ? Glyphs.Computer : Glyphs.Play;
             Header.Relabel(demoButton, demo ? "My PC" : "Demo");
             replay.Stop();
             // Clearing last makes the next Render count as the first one, so the cards are rebuilt
@@ -408,9 +408,9 @@ namespace LanmeLio.PenTester {
             // 20% with no tests done, the real advice list is used.
             if (summary.Counted == 0 && (low == null || low > 25)) {
                 advice.SetItems(new[] {
-                    new Item(Tone.Info, "Run the guided tests first", "Then this list shows what to do, most likely cause first.") { Glyph = "\uE768" },
+                    new Item(Tone.Info, "Run the guided tests first", "Then this list shows what to do, most likely cause first.") { Glyph = Glyphs.Play },
                     new Item(Tone.Info, "Hold the pen as you always do", "Rest your hand on the screen. That way the test also shows how well your palm is ignored.") { Glyph = "\uE76D" },
-                    new Item(Tone.Info, "Repeat a test that looks bad", "One hasty stroke proves nothing. A fault shows up again in the same place or at the same moment.") { Glyph = "\uE72C" },
+                    new Item(Tone.Info, "Repeat a test that looks bad", "One hasty stroke proves nothing. A fault shows up again in the same place or at the same moment.") { Glyph = Glyphs.Refresh },
                 });
             } else advice.SetItems(Advice.For(controller.Results, last == null ? new DigitizerReport() : last.Digitizers, low));
         }
@@ -447,7 +447,7 @@ namespace LanmeLio.PenTester {
             // in Devices, or the first row when no device is a pen.
             var pick = rows.FirstOrDefault(i => i.Tone == Tone.Bad) ?? rows[Math.Max(0, s.Digitizers.Devices.FindIndex(d => d.IsPen))];
             pick.WithAction(s.Digitizers.HasPen ? "Pen settings" : "Device Manager",
-                s.Digitizers.HasPen ? "\uE713" : "\uE7F8", () => Open(s.Digitizers.HasPen ? "ms-settings:pen" : "devmgmt.msc"));
+                s.Digitizers.HasPen ? Glyphs.Settings : Glyphs.Computer, () => Open(s.Digitizers.HasPen ? "ms-settings:pen" : "devmgmt.msc"));
             devices.SetItems(rows);
             noPen.SetItems(Digitizers.NoPenHelp(s.Digitizers));
         }
@@ -458,7 +458,7 @@ namespace LanmeLio.PenTester {
                 var it = new Item(p.Tone, Fmt.Short(p.Name, 40),
                     p.Level == null ? "Windows has no battery level for this pen. Many pens send it only to their own app, or not at all. Use the guide above." :
                     (p.Level.Value <= 25 ? "Low. Change or charge it soon. " : "") + "This is the level Windows keeps for the pen; it can lag behind by hours.")
-                    { Glyph = "\uE850" };
+                    { Glyph = Glyphs.Battery };
                 it.Value = p.Level == null ? "No level" : p.Level + "%";
                 if (p.Connected != null) it.Chip(p.Connected.Value ? "Connected" : "Not connected now", p.Connected.Value ? Tone.Good : Tone.Neutral);
                 rows.Add(it);
@@ -470,9 +470,9 @@ namespace LanmeLio.PenTester {
             // reports one.
             if (others.Count > 0 && !s.Bluetooth.Pens.Any(p => p.Level != null))
                 rows.Add(new Item(Tone.Info, "Other Bluetooth devices with a level", string.Join(", ",
-                    others.Select(o => Fmt.Short(o.Name, 28) + " " + o.Level + "%")) + ". Is one of them your pen under another name?") { Glyph = "\uE702" });
+                    others.Select(o => Fmt.Short(o.Name, 28) + " " + o.Level + "%")) + ". Is one of them your pen under another name?") { Glyph = Glyphs.Bluetooth });
             rows.Add(new Item(Tone.Info, "See it in Windows", "Settings, Bluetooth and devices shows the same level next to the pen's name when the pen sends one.")
-                { Glyph = "\uE713" }.WithAction("Open", null, () => Open("ms-settings:bluetooth")));
+                { Glyph = Glyphs.Settings }.WithAction("Open", null, () => Open("ms-settings:bluetooth")));
             battery.SetItems(rows);
             RenderBatterySteps();
         }
@@ -483,7 +483,7 @@ namespace LanmeLio.PenTester {
             var slug = BatteryGuide.LinkType(type);
             // The shop link goes on the third step, and only when the pen type has a link slug.
             if (slug != null)
-                rows[2].WithAction(type == PenPower.Aaaa ? "Find AAAA batteries" : "Find button cells", "\uE7BF",
+                rows[2].WithAction(type == PenPower.Aaaa ? "Find AAAA batteries" : "Find button cells", Glyphs.Cart,
                     () => Links.Open(this, SiteLinks.Go("device-battery", SiteLinks.P(new[] { "type", slug }))));
             steps.Title = type == PenPower.None ? "A pen without a battery" : (type == PenPower.ButtonCells ? "Replace the button cells safely"
                 : (type == PenPower.Aaaa ? "Replace the AAAA battery safely" : "Charge it properly"));
