@@ -166,9 +166,9 @@ namespace LanmeLio.PenTester {
             }, Render, ex => {
                 KitProgram.LogError(ex);
                 SetSubtitle("Something went wrong");
-                var low = ShowMessage(Tone.Bad, "Could not look for digitizers", ex.Message);
-                low.AddAction("Try again", ButtonKind.Primary, Glyphs.Refresh, Start);
-                low.AddAction("Show demo", ButtonKind.Secondary, Glyphs.Play, ShowDemo);
+                var message = ShowMessage(Tone.Bad, "Could not look for digitizers", ex.Message);
+                message.AddAction("Try again", ButtonKind.Primary, Glyphs.Refresh, Start);
+                message.AddAction("Show demo", ButtonKind.Secondary, Glyphs.Play, ShowDemo);
                 ContentReady();
             });
         }
@@ -403,16 +403,16 @@ namespace LanmeLio.PenTester {
             if (controller.Running == null && last != null)
                 verdict.Set(summary, Report.Card(controller, last.Digitizers, last.Bluetooth, PcName, demo, Mark, DateTime.Now));
             RenderCharts();
-            var low = last == null ? null : last.Bluetooth.PenLevel;
+            var level = last == null ? null : last.Bluetooth.PenLevel;
             // Generic tips show only when nothing has been counted and the battery is not low. At
             // 20% with no tests done, the real advice list is used.
-            if (summary.Counted == 0 && (low == null || low > 25)) {
+            if (summary.Counted == 0 && (level == null || level > 25)) {
                 advice.SetItems(new[] {
                     new Item(Tone.Info, "Run the guided tests first", "Then this list shows what to do, most likely cause first.") { Glyph = Glyphs.Play },
                     new Item(Tone.Info, "Hold the pen as you always do", "Rest your hand on the screen. That way the test also shows how well your palm is ignored.") { Glyph = "\uE76D" },
                     new Item(Tone.Info, "Repeat a test that looks bad", "One hasty stroke proves nothing. A fault shows up again in the same place or at the same moment.") { Glyph = Glyphs.Refresh },
                 });
-            } else advice.SetItems(Advice.For(controller.Results, last == null ? new DigitizerReport() : last.Digitizers, low));
+            } else advice.SetItems(Advice.For(controller.Results, last == null ? new DigitizerReport() : last.Digitizers, level));
         }
 
         private void RenderCharts() {
