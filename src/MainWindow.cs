@@ -484,7 +484,7 @@ namespace LanmeLio.PenTester {
             // The shop link goes on the third step, and only when the pen type has a link slug.
             if (slug != null)
                 rows[2].WithAction(type == PenPower.Aaaa ? "Find AAAA batteries" : "Find button cells", Glyphs.Cart,
-                    () => Links.Open(this, SiteLinks.Go("device-battery", SiteLinks.P(new[] { "type", slug }))));
+                    () => Links.Open(this, SiteLinks.Go("device-battery", SiteLinks.Query(new[] { "type", slug }))));
             steps.Title = type == PenPower.None ? "A pen without a battery" : (type == PenPower.ButtonCells ? "Replace the button cells safely"
                 : (type == PenPower.Aaaa ? "Replace the AAAA battery safely" : "Charge it properly"));
             steps.SetItems(rows);
@@ -493,11 +493,11 @@ namespace LanmeLio.PenTester {
         private void RenderCta(Scan s) {
             guideCta.Set("Pen batteries explained", "Which cells pens use, how to find the right size, how long they last and what to do when a pen stops writing.",
                 "Open the pen battery guide");
-            guideCta.PrimaryAction = () => Links.Open(this, SiteLinks.Go("guide", SiteLinks.P(new[] { "topic", "pen-battery" })));
+            guideCta.PrimaryAction = () => Links.Open(this, SiteLinks.Go("guide", SiteLinks.Query(new[] { "topic", "pen-battery" })));
             laptopCta.Set(s.Digitizers.HasPen ? "Screen sensor damaged?" : "Looking for a laptop that takes a pen?",
                 s.Digitizers.HasPen ? "If a second pen fails in the same squares, compare a screen repair with a new pen-ready laptop." :
                 "See laptops and 2-in-1s for drawing and creative work. Check on the product page that the exact model supports an active pen.", "See laptops");
-            laptopCta.PrimaryAction = () => Links.Open(this, SiteLinks.Go("new-laptop", SiteLinks.P(new[] { "use", "creator" })));
+            laptopCta.PrimaryAction = () => Links.Open(this, SiteLinks.Go("new-laptop", SiteLinks.Query(new[] { "use", "creator" })));
         }
 
         private void Open(string target) {

@@ -63,7 +63,7 @@ namespace LanmeLio.PenTester
                 t.AppendLine("  " + Tag(r).PadRight(10) + " " + Names.Of(k) + ": " + r.Headline + ((string.IsNullOrEmpty(r.Value) || r.Retry) ? "" : " (" + r.Value + ")"));
                 // Metrics are listed only for finished results that are not retries.
                 if (r.State == TestState.Done && !r.Retry && r.Metrics.Count > 0)
-                    t.AppendLine("             " + string.Join("; ", Linq(r.Metrics)));
+                    t.AppendLine("             " + string.Join("; ", Pairs(r.Metrics)));
             }
             t.AppendLine();
             t.AppendLine("Tests done by hand show how the pen behaves; they are not a lab measurement.");
@@ -198,6 +198,6 @@ namespace LanmeLio.PenTester
         /// <summary>
         /// Each pair becomes "key value", kept in the order given.
         /// </summary>
-        static IEnumerable<string> Linq(IEnumerable<KeyValuePair<string, string>> m) { foreach (var kv in m) yield return kv.Key + " " + kv.Value; }
+        static IEnumerable<string> Pairs(IEnumerable<KeyValuePair<string, string>> m) { foreach (var kv in m) yield return kv.Key + " " + kv.Value; }
     }
 }

@@ -22,7 +22,7 @@ public class JobTests {
     public void BatteryGuideLinksCellsOnly() {
         Assert.True(BatteryGuide.Steps(PenPower.ButtonCells).Count >= 3);
         Assert.Equal("https://lanmelio.com/device-battery?type=button-cell&a=b%20c",
-            SiteLinks.Go("device-battery", SiteLinks.P(new[] { "type", BatteryGuide.LinkType(PenPower.ButtonCells), "a", "b c" })));
+            SiteLinks.Go("device-battery", SiteLinks.Query(new[] { "type", BatteryGuide.LinkType(PenPower.ButtonCells), "a", "b c" })));
         Assert.Null(BatteryGuide.LinkType(PenPower.Rechargeable));
     }
 
