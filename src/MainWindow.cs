@@ -9,7 +9,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using LanmeLio.Kit;
-using SD = System.Drawing.Drawing2D;
 
 namespace LanmeLio.PenTester {
 
@@ -372,7 +371,6 @@ namespace LanmeLio.PenTester {
             var summary = controller.Summary;
             var rows = new List<Item>();
             foreach (var kind in PenController.Order) {
-                var kind2 = kind;
                 var r = controller.ResultOf(kind);
                 var running = controller.Running == kind;
                 var it = new Item { Title = Names.Of(kind) };
@@ -394,7 +392,7 @@ namespace LanmeLio.PenTester {
                 }
                 // The button reads Start before a result exists, Run it after a skip and Retry
                 // otherwise.
-                it.WithAction(r == null ? "Start" : (r.State == TestState.Skipped ? "Run it" : "Retry"), null, () => StartTest(kind2));
+                it.WithAction(r == null ? "Start" : (r.State == TestState.Skipped ? "Run it" : "Retry"), null, () => StartTest(kind));
                 rows.Add(it);
             }
             tests.SetItems(rows);
