@@ -42,8 +42,8 @@ internal sealed class Theme : IDisposable {
 
     public Theme(int dpi) {
         Dpi = dpi;
-        AppTitle = F(14, FontStyle.Bold); Subtitle = Body = F(10, 0); BodyBold = F(10, FontStyle.Bold);
-        Small = F(9, 0); SmallBold = F(9, FontStyle.Bold); Label = F(7.5f, FontStyle.Bold);
+        AppTitle = F(14, FontStyle.Bold); Subtitle = Body = F(10, FontStyle.Regular); BodyBold = F(10, FontStyle.Bold);
+        Small = F(9, FontStyle.Regular); SmallBold = F(9, FontStyle.Bold); Label = F(7.5f, FontStyle.Bold);
     }
 
     public int S(int px) { return (int)Math.Round(px * Dpi / 96.0); }
