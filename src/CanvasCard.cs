@@ -42,7 +42,7 @@ namespace LanmeLio.PenTester {
 
         protected override void LayoutContent(Rectangle r) {
             var x = r.Right + T.S(8);
-            for (var i = 0; i < 6; i++) {
+            for (var i = 0; i < buttons.Length; i++) {
                 var b = buttons[i];
                 var show = i < 3 ? c.Running != null : i != 3 || c.Running == null && ReplayAction != null;
                 b.Visible = show;

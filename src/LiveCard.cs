@@ -16,7 +16,7 @@ namespace LanmeLio.PenTester {
             var p = c.Last ?? new PenSample();
             var v = new[] { "INPUT", p.Kind + (p.Contact ? ", down" : ""), "PRESSURE", (int)(p.Pressure * 100) + "%", "TILT X/Y", p.TiltX + "° " + p.TiltY + "°",
                 "BUTTON", p.Eraser ? "Eraser" : p.Barrel ? "Barrel" : "–", "REPORTS", (DemoRate ?? c.Rate) + "/s" };
-            for (var i = 0; i < 10; i += 2) {
+            for (var i = 0; i < v.Length; i += 2) {
                 Ui.TextAt(g, v[i], T.Label, Palette.Muted, r.X + r.Width * i / 10, r.Y);
                 Ui.TextFit(g, v[i + 1], T.BodyBold, Palette.Text, r.X + r.Width * i / 10, r.Y + T.S(20), r.Width / 5 - T.S(8));
             }

@@ -46,7 +46,7 @@ internal sealed class PenController {
             var s = new TestSummary { Counted = done.Count, Skipped = Results.Values.Count(r => r.State == TestState.Skipped) };
             s.Tone = done.Count == 0 ? Tone.Neutral : done.Max(r => r.Value.Tone);
             s.Headline = new[] { "Not tested yet", "Pen works well", "Worth a check", "Problem found" }[(int)s.Tone];
-            s.Text = done.Count == 0 ? "Run the guided tests with the pen." : done.Count + " of 7 tests done with a pen" + (look != "" ? ". Look at: " + look + "." : ", all fine.");
+            s.Text = done.Count == 0 ? "Run the guided tests with the pen." : done.Count + " of " + Order.Length + " tests done with a pen" + (look != "" ? ". Look at: " + look + "." : ", all fine.");
             return s;
         }
     }

@@ -13,7 +13,7 @@ namespace LanmeLio.PenTester {
             "It charges in a slot or on a magnet.",
             "It never needed charging or a battery.",
         };
-        private readonly FlatButton[] buttons = new FlatButton[5];
+        private readonly FlatButton[] buttons = new FlatButton[names.Length];
         private PenPower selected;
         public Action<PenPower> Picked;
 
@@ -30,7 +30,7 @@ namespace LanmeLio.PenTester {
             get { return selected; }
             set {
                 selected = value;
-                for (var i = 0; i < 5; i++) buttons[i].Kind = i == (int)value ? ButtonKind.Primary : ButtonKind.Secondary;
+                for (var i = 0; i < buttons.Length; i++) buttons[i].Kind = i == (int)value ? ButtonKind.Primary : ButtonKind.Secondary;
                 Changed();
             }
         }
